@@ -376,3 +376,5 @@ public partial class HelpPage : UserControl
     private static string HtmlEnc(string s) =>
         s.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
 }
+
+public record HelpSection(string Heading, string Body);
