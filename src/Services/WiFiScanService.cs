@@ -85,7 +85,6 @@ public class WiFiScanService
                 if (nic.NetworkInterfaceType == NetworkInterfaceType.Wireless80211
                     && nic.OperationalStatus == OperationalStatus.Up)
                 {
-                    info.HasInternet = true;
                     foreach (var ua in nic.GetIPProperties().UnicastAddresses)
                     {
                         if (ua.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
@@ -103,6 +102,7 @@ public class WiFiScanService
             {
                 using var hc = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
                 info.PublicIPv4 = (await hc.GetStringAsync("https://api.ipify.org")).Trim();
+                info.HasInternet = true;   // the public address came back over the internet
             }
             catch { info.PublicIPv4 = "Unavailable"; }
         }
@@ -223,11 +223,12 @@ public class WiFiScanService
 
     private static WiFiBand GuessBand(int channel, string radioType)
     {
-        if (channel >= 36) return WiFiBand.GHz5;
+        if (channel >= 36 && channel <= 177) return WiFiBand.GHz5;
         if (channel >= 1 && channel <= 14) return WiFiBand.GHz24;
         if (radioType.Contains("802.11b", StringComparison.OrdinalIgnoreCase) ||
             radioType.Contains("802.11g", StringComparison.OrdinalIgnoreCase))
             return WiFiBand.GHz24;
+        if (channel >= 1 && channel <= 233) return WiFiBand.GHz6;   // as ChannelToFreq
 
         return WiFiBand.Unknown;
     }

@@ -25,6 +25,7 @@ public partial class AnalyzePage : UserControl
     private string _band = "2.4 GHz";
     private System.Threading.Timer? _timer;
     private bool _started, _loaded;
+    private int _ticking;   // 1 while a timer tick runs, so ticks never overlap
     private double _zoomFactor = 1.0;
     private double _panOffsetX = 0.0;
     private System.Windows.Point _panStart;
@@ -52,8 +53,14 @@ public partial class AnalyzePage : UserControl
         _ = RefreshAsync();
         _timer = new System.Threading.Timer(async _ =>
         {
-            var data = await _svc.ScanAsync();
-            Dispatcher.Invoke(() => { _networks = data; DrawGraph(); UpdateAnalysisPanel(); });
+            if (Interlocked.Exchange(ref _ticking, 1) == 1) return;
+            try
+            {
+                var data = await _svc.ScanAsync();
+                Dispatcher.Invoke(() => { _networks = data; DrawGraph(); UpdateAnalysisPanel(); });
+            }
+            catch { }   // a failed tick or a closed window: the next tick tries again
+            finally { _ticking = 0; }
         }, null, TimeSpan.FromSeconds(6), TimeSpan.FromSeconds(6));
     }
 
@@ -409,7 +416,7 @@ public partial class AnalyzePage : UserControl
             int[] candidates = { 1, 6, 11 };
             var byCh = nets.GroupBy(n => n.Channel).ToDictionary(g => g.Key, g => g.Count());
             int best = candidates.OrderBy(ch => nets.Count(n => Math.Abs(n.Channel - ch) < 5)).First();
-            int count = byCh.GetValueOrDefault(best, 0);
+            int count = byCh.Where(c => Math.Abs(c.Key - best) < 5).Sum(c => c.Value);
             return (best, count == 0
                 ? $"Channel {best} is free. Best choice for 2.4 GHz."
                 : $"Channel {best} has fewest overlapping networks.");
@@ -422,10 +429,10 @@ public partial class AnalyzePage : UserControl
     {
         var warnings = new List<(string, Color)>();
 
-        // Channel overlap — only the first overlapping network is reported.
+        // Channel overlap (2.4 GHz only) — only the first overlapping network is reported.
         foreach (var net in nets)
         {
-            var near = nets.Where(o => o != net && Math.Abs(o.Channel - net.Channel) < 5 && Math.Abs(o.Channel - net.Channel) > 0).ToList();
+            var near = nets.Where(o => o != net && net.Band == WiFiBand.GHz24 && o.Band == net.Band && Math.Abs(o.Channel - net.Channel) < 5 && Math.Abs(o.Channel - net.Channel) > 0).ToList();
             if (!near.Any()) continue;
 
             warnings.Add(($"⚠ {net.DisplaySsid} (CH {net.Channel}) overlaps with {string.Join(", ", near.Select(o => $"CH {o.Channel}"))}.",
@@ -558,7 +565,7 @@ public partial class AnalyzePage : UserControl
         ZoomLabel.Visibility = System.Windows.Visibility.Visible;
         _zoomLabelTimer?.Dispose();
         _zoomLabelTimer = new System.Threading.Timer(_ =>
-            Dispatcher.Invoke(() => { if (!_isPanning && ZoomLabel != null) ZoomLabel.Visibility = System.Windows.Visibility.Collapsed; }),
+            Dispatcher.InvokeAsync(() => { if (!_isPanning && ZoomLabel != null) ZoomLabel.Visibility = System.Windows.Visibility.Collapsed; }),
             null, TimeSpan.FromSeconds(3), System.Threading.Timeout.InfiniteTimeSpan);
     }
 

@@ -16,6 +16,7 @@ public partial class ConnectedPage : UserControl
     private readonly WiFiScanService _svc = new();
     private Timer? _timer;
     private bool _started;
+    private int _ticking;   // 1 while a timer tick runs, so ticks never overlap
     private double _lastDbm = -100;
     private int    _lastPct  = 0;
 
@@ -35,8 +36,14 @@ public partial class ConnectedPage : UserControl
         await RefreshAsync();
         _timer = new Timer(async _ =>
         {
-            var (net, info) = await _svc.GetConnectedAsync();
-            Dispatcher.Invoke(() => ApplyData(net, info));
+            if (Interlocked.Exchange(ref _ticking, 1) == 1) return;
+            try
+            {
+                var (net, info) = await _svc.GetConnectedAsync();
+                Dispatcher.Invoke(() => ApplyData(net, info));
+            }
+            catch { }   // a failed tick or a closed window: the next tick tries again
+            finally { _ticking = 0; }
         }, null, TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(5));
     }
 

@@ -153,7 +153,7 @@ public partial class SettingsPage : UserControl
         SavedLabel.Foreground = new SolidColorBrush(Color.FromRgb(0x66, 0xBB, 0x6A));
         SaveBtn.IsEnabled = false; // re-disable until next change
         _savedFadeTimer?.Dispose();
-        _savedFadeTimer = new System.Threading.Timer(_ => Dispatcher.Invoke(() => SavedLabel.Text = ""),
+        _savedFadeTimer = new System.Threading.Timer(_ => Dispatcher.InvokeAsync(() => SavedLabel.Text = ""),
             null, TimeSpan.FromSeconds(4), System.Threading.Timeout.InfiniteTimeSpan);
     }
 
@@ -255,7 +255,7 @@ public partial class SettingsPage : UserControl
         var checks = new List<(string Name, bool Ok, string Detail, string? Fix)>();
 
         string fw = RuntimeInformation.FrameworkDescription;
-        bool dotnetOk = fw.Contains("8.") || fw.Contains("9.");
+        bool dotnetOk = Environment.Version.Major >= 8;
         checks.Add((".NET Runtime", dotnetOk, fw,
             dotnetOk ? null : "https://dotnet.microsoft.com/download/dotnet/8.0"));
 
@@ -275,7 +275,8 @@ public partial class SettingsPage : UserControl
         bool net = System.Net.NetworkInformation.NetworkInterface
             .GetAllNetworkInterfaces().Any(n =>
                 n.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up &&
-                n.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback);
+                n.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback &&
+                n.GetIPProperties().GatewayAddresses.Count > 0);   // a route out of the local link
         checks.Add(("Internet access", net,
             net ? "Connected" : "No connection — Speed Test unavailable", null));
 

@@ -22,7 +22,7 @@ public partial class SpeedTestPage : UserControl
     public SpeedTestPage()
     {
         InitializeComponent();
-        SizeChanged += (_, _) => DrawGauge(0, 0);
+        SizeChanged += (_, _) => { var last = _history.LastOrDefault(); DrawGauge(last.Download, last.Upload); };
         Loaded      += (_, _) => DrawGauge(0, 0);
     }
 
@@ -87,7 +87,7 @@ public partial class SpeedTestPage : UserControl
             catch { }
             await Task.Delay(100);
         }
-        if (times.Count == 0) return (0, 0);
+        if (times.Count == 0) throw new PingException($"no reply from {host}");
         var avg    = times.Average();
         var jitter = times.Count > 1 ? times.Zip(times.Skip(1), (a, b) => Math.Abs(a - b)).Average() : 0;
         return (avg, jitter);
@@ -105,7 +105,7 @@ public partial class SpeedTestPage : UserControl
             var mbps    = data.Length * 8.0 / 1_000_000 / seconds;
             return mbps;
         }
-        catch { return 0; }
+        catch (Exception ex) { throw new HttpRequestException("download failed: " + ex.Message, ex); }
     }
 
     private static async Task<double> MeasureUploadAsync()
@@ -117,12 +117,13 @@ public partial class SpeedTestPage : UserControl
             using var client  = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
             using var content = new ByteArrayContent(data);
             var sw = System.Diagnostics.Stopwatch.StartNew();
-            await client.PostAsync(UploadUrl, content);
+            using var response = await client.PostAsync(UploadUrl, content);
             sw.Stop();
+            response.EnsureSuccessStatusCode();
             var seconds = sw.Elapsed.TotalSeconds;
             return data.Length * 8.0 / 1_000_000 / seconds;
         }
-        catch { return 0; }
+        catch (Exception ex) { throw new HttpRequestException("upload failed: " + ex.Message, ex); }
     }
 
     private void DrawGauge(double down, double up)

@@ -153,6 +153,7 @@ public partial class HelpPage : UserControl
     };
 
     private Button? _activeNav;
+    private bool _wired;   // the buttons below are wired on the first load only
 
     public HelpPage()
     {
@@ -164,6 +165,8 @@ public partial class HelpPage : UserControl
         };
         Loaded += (_, _) =>
         {
+            if (_wired) return;
+            _wired = true;
             NavConnected.Click += NavBtn_Click;
             NavAnalyze.Click += NavBtn_Click;
             NavNetworks.Click += NavBtn_Click;

@@ -19,16 +19,18 @@ namespace WiFiAnalyze.Views
         private readonly WiFiScanService _svc = new();
         private Timer? _timer;
         private bool _started;
+        private int _ticking;   // 1 while a timer tick runs, so ticks never overlap
 
         public PropertiesPage()
         {
             InitializeComponent();
             Loaded   += PropertiesPage_Loaded;
-            Unloaded += (_, __) => _timer?.Dispose();
+            Unloaded += (_, __) => _timer?.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         private async void PropertiesPage_Loaded(object sender, RoutedEventArgs e)
         {
+            _timer?.Change(TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(5));   // resumes what Unloaded paused
             if (_started) return;
             _started = true;
             HighlightNav(BtnDevice);
@@ -36,9 +38,15 @@ namespace WiFiAnalyze.Views
 
             _timer = new Timer(async _ =>
             {
-                var (net, info) = await _svc.GetConnectedAsync();
-                Dispatcher.Invoke(() => UpdateHeader(net?.Ssid ?? "Not Connected",
-                                                     net?.SignalDbm ?? -100));
+                if (Interlocked.Exchange(ref _ticking, 1) == 1) return;
+                try
+                {
+                    var (net, info) = await _svc.GetConnectedAsync();
+                    Dispatcher.Invoke(() => UpdateHeader(net?.Ssid ?? "Not Connected",
+                                                         net?.SignalDbm ?? -100));
+                }
+                catch { }   // a failed tick or a closed window: the next tick tries again
+                finally { _ticking = 0; }
             }, null, TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(5));
         }
 

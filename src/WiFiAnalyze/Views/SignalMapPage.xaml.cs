@@ -259,7 +259,7 @@ public partial class SignalMapPage : UserControl
             {
                 var cell1 = _selected.First();
                 MapStatus.Text = $"Selected ({cell1.col + 1}, {cell1.row + 1})"
-                               + (dbm.HasValue ? $" — {dbm.Value:F0} dBm" : " — press Scan Selected Cell to record");
+                               + (_values[cell1.row, cell1.col] is double d ? $" — {d:F0} dBm" : " — press Scan Selected Cell to record");
             }
             else MapStatus.Text = $"{n} cells selected — press Scan Selected Cell to scan all selected";
         };
