@@ -414,9 +414,8 @@ public partial class AnalyzePage : UserControl
         if (is24)
         {
             int[] candidates = { 1, 6, 11 };
-            var byCh = nets.GroupBy(n => n.Channel).ToDictionary(g => g.Key, g => g.Count());
             int best = candidates.OrderBy(ch => nets.Count(n => Math.Abs(n.Channel - ch) < 5)).First();
-            int count = byCh.Where(c => Math.Abs(c.Key - best) < 5).Sum(c => c.Value);
+            int count = nets.Count(n => Math.Abs(n.Channel - best) < 5);
             return (best, count == 0
                 ? $"Channel {best} is free. Best choice for 2.4 GHz."
                 : $"Channel {best} has fewest overlapping networks.");
@@ -432,7 +431,8 @@ public partial class AnalyzePage : UserControl
         // Channel overlap (2.4 GHz only) — only the first overlapping network is reported.
         foreach (var net in nets)
         {
-            var near = nets.Where(o => o != net && net.Band == WiFiBand.GHz24 && o.Band == net.Band && Math.Abs(o.Channel - net.Channel) < 5 && Math.Abs(o.Channel - net.Channel) > 0).ToList();
+            if (net.Band != WiFiBand.GHz24) continue;
+            var near = nets.Where(o => o != net && o.Band == WiFiBand.GHz24 && Math.Abs(o.Channel - net.Channel) < 5 && Math.Abs(o.Channel - net.Channel) > 0).ToList();
             if (!near.Any()) continue;
 
             warnings.Add(($"⚠ {net.DisplaySsid} (CH {net.Channel}) overlaps with {string.Join(", ", near.Select(o => $"CH {o.Channel}"))}.",
