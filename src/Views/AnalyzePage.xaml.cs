@@ -283,7 +283,7 @@ public partial class AnalyzePage : UserControl
             };
 
             double ratio = (double)grp.Count() / maxCount;
-            int col0 = grp.Count();
+            int count = grp.Count();
             var track = new Border
             {
                 Background       = new SolidColorBrush(Helpers.ThemeHelper.OverlayColor(40)),
@@ -292,8 +292,8 @@ public partial class AnalyzePage : UserControl
                 VerticalAlignment = VerticalAlignment.Center
             };
 
-            var barColor = col0 >= 3 ? Color.FromRgb(0xE5, 0x39, 0x35)
-                         : col0 == 2  ? Color.FromRgb(0xFF, 0x98, 0x00)
+            var barColor = count >= 3 ? Color.FromRgb(0xE5, 0x39, 0x35)
+                         : count == 2 ? Color.FromRgb(0xFF, 0x98, 0x00)
                          : Color.FromRgb(0x4C, 0xAF, 0x50);
 
             var bar = new Border

@@ -124,12 +124,12 @@ public partial class ConnectedPage : UserControl
                         double sw, double startDeg, double sweepDeg, System.Windows.Media.Color col)
     {
         if (sweepDeg <= 0) return;
-        double s = startDeg * Math.PI / 180, e2 = (startDeg + sweepDeg) * Math.PI / 180;
-        var start2 = new Point(cx + r * Math.Cos(s), cy + r * Math.Sin(s));
-        var end2   = new Point(cx + r * Math.Cos(e2), cy + r * Math.Sin(e2));
+        double startRad = startDeg * Math.PI / 180, endRad = (startDeg + sweepDeg) * Math.PI / 180;
+        var start = new Point(cx + r * Math.Cos(startRad), cy + r * Math.Sin(startRad));
+        var end   = new Point(cx + r * Math.Cos(endRad), cy + r * Math.Sin(endRad));
         var geo = new PathGeometry();
-        var fig = new PathFigure { StartPoint = start2 };
-        fig.Segments.Add(new ArcSegment(end2, new Size(r, r), 0, sweepDeg > 180,
+        var fig = new PathFigure { StartPoint = start };
+        fig.Segments.Add(new ArcSegment(end, new Size(r, r), 0, sweepDeg > 180,
             SweepDirection.Clockwise, true));
         geo.Figures.Add(fig);
         RingCanvas.Children.Add(new System.Windows.Shapes.Path

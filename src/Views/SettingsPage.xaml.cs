@@ -260,11 +260,11 @@ public partial class SettingsPage : UserControl
             dotnetOk ? null : "https://dotnet.microsoft.com/download/dotnet/8.0"));
 
         var osVer = Environment.OSVersion.Version;
-        bool win11 = osVer.Major >= 10;
+        bool windowsOk = osVer.Major >= 10;
         string osLabel = osVer.Major == 10 && osVer.Build >= 22000 ? "Windows 11"
                        : $"Windows {osVer.Major}";
-        checks.Add(("Windows version", win11, $"{osLabel} (Build {osVer.Build})",
-            win11 ? null : "https://microsoft.com/windows"));
+        checks.Add(("Windows version", windowsOk, $"{osLabel} (Build {osVer.Build})",
+            windowsOk ? null : "https://microsoft.com/windows"));
 
         bool wifiAdapter = System.Net.NetworkInformation.NetworkInterface
             .GetAllNetworkInterfaces().Any(n =>

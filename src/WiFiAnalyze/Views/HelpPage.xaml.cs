@@ -271,13 +271,13 @@ public partial class HelpPage : UserControl
     {
         try
         {
-            var desktop = System.IO.Path.Combine(
+            var folder = System.IO.Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
                 "WiFi Analyze");
-            System.IO.Directory.CreateDirectory(desktop);
+            System.IO.Directory.CreateDirectory(folder);
 
             var filename = $"WiFiAnalyze_Help_{DateTime.Now:yyyy-MM-dd}.html";
-            var path = System.IO.Path.Combine(desktop, filename);
+            var path = System.IO.Path.Combine(folder, filename);
             File.WriteAllText(path, BuildFullHtml(), System.Text.Encoding.UTF8);
             Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
         }

@@ -133,8 +133,8 @@ namespace WiFiAnalyze.Views
             string publicIp = "--";
             try
             {
-                using var ws = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
-                publicIp = (await ws.GetStringAsync("https://api.ipify.org")).Trim();
+                using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
+                publicIp = (await client.GetStringAsync("https://api.ipify.org")).Trim();
             }
             catch { }
 
