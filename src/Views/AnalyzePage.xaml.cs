@@ -152,7 +152,7 @@ public partial class AnalyzePage : UserControl
     private void DrawCurves(List<WiFiNetworkModel> nets, double w, double h)
     {
         var (chMin, chMax) = GetChannelRange();
-        double sigmaBase = (chMax - chMin) > 0 ? (w / (double)((chMax - chMin) + 2) * 1.2) : w / 10.0;
+        double sigmaBase = (chMax - chMin) > 0 ? (w / ((chMax - chMin) + 2) * 1.2) : w / 10.0;
 
         bool showLabels = ShowLabels.IsChecked == true;
         bool showBssid  = ShowBssid.IsChecked  == true;

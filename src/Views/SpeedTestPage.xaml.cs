@@ -102,8 +102,7 @@ public partial class SpeedTestPage : UserControl
             var data = await client.GetByteArrayAsync(DownloadUrl);
             sw.Stop();
             var seconds = sw.Elapsed.TotalSeconds;
-            var mbps    = data.Length * 8.0 / 1_000_000 / seconds;
-            return mbps;
+            return data.Length * 8.0 / 1_000_000 / seconds;
         }
         catch (Exception ex) { throw new HttpRequestException("download failed: " + ex.Message, ex); }
     }

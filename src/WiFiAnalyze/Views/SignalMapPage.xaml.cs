@@ -75,7 +75,7 @@ public partial class SignalMapPage : UserControl
                 if (dbm.HasValue) readings.Add(dbm.Value);
                 await Task.Delay(200);
             }
-            _values[row, col] = readings.Count > 0 ? readings.Average() : (double?)null;
+            _values[row, col] = readings.Count > 0 ? readings.Average() : null;
             done++;
             RebuildGrid();
             if (toScan.Count > 1) await Task.Delay(300);
@@ -127,7 +127,7 @@ public partial class SignalMapPage : UserControl
 
                 if (!_cts.Token.IsCancellationRequested)
                 {
-                    _values[r, c] = readings.Count > 0 ? readings.Average() : (double?)null;
+                    _values[r, c] = readings.Count > 0 ? readings.Average() : null;
                     done++;
                     ScanAllProgress.Value = done * 100.0 / total;
                     RebuildGrid();
@@ -245,10 +245,9 @@ public partial class SignalMapPage : UserControl
 
         cell.Child = inner;
 
-        int rr = row, cc = col;
         cell.MouseLeftButtonDown += (_, _) =>
         {
-            var key = (rr, cc);
+            var key = (row, col);
             if (_selected.Contains(key)) _selected.Remove(key);
             else _selected.Add(key);
             RebuildGrid();
